@@ -175,7 +175,6 @@ namespace GeneXus.Programs {
       /// </summary>
       public override void initialize( )
       {
-         scmdbuf = "";
          A354CertificadoThumbPrint = "";
          P008G3_A354CertificadoThumbPrint = new string[] {""} ;
          P008G3_A1EmpresaId = new long[1] ;
@@ -211,7 +210,6 @@ namespace GeneXus.Programs {
       private long AV11EmpresaId ;
       private long A1EmpresaId ;
       private string AV14Modo ;
-      private string scmdbuf ;
       private DateTime AV12CertificadoFechaFin ;
       private DateTime A347CertificadoFechaFin ;
       private DateTime A346CertificadoFechaInicio ;
